@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Cydanor.CustomRenderer
+{
+    public class CustomButton : Button
+    {
+    }
+}
