@@ -4,6 +4,7 @@ using Android.App;
 using Android.OS;
 using Android.Net;
 using Cydanor.Services;
+[assembly: Xamarin.Forms.Dependency(typeof(Cydanor.Droid.Services.FileManagerService))]
 
 namespace Cydanor.Droid.Services
 {
