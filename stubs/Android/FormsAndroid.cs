@@ -145,7 +145,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Color GetNamedColor(string name) => Color.Default;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => null; // no image cache on the phone
+        public IIsolatedStorageFile GetUserStoreForApplication() => new ImageCache(); // UriImageSource needs one
         public void OpenUriAction(Uri uri) => UriOpened?.Invoke(uri);
         public void QuitApplication() { }
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));
@@ -171,6 +171,19 @@ namespace Xamarin.Forms.Platform.Android
     class SystemResources : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>The image cache folder that UriImageSource creates (nothing loads images into it).</summary>
+    class ImageCache : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(App.Folder("isolated"), path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTime(Full(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     /// <summary>Application.Properties, kept in the isolated storage as on Android.</summary>
