@@ -363,6 +363,11 @@ namespace Cydanor.Pages
 
 			XElement xelem_root = xdoc_kml.Root;
 
+			// OnAppearing runs this again on every return to the page, so the pins and route of the
+			// last run are cleared first.
+			mapView.Pins.Clear ();
+			mapView.RouteCoordinates.Clear ();
+
 			IEnumerable<XElement> features = xelem_root.Descendants ();
 
 			foreach (var placemark in features.Where (d => d.Name.LocalName == "Placemark")) {
