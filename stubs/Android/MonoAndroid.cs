@@ -38,8 +38,6 @@ namespace Android.App
     {
         /// <summary>The phone's main-thread context, set by the phone before anything starts.</summary>
         public static SynchronizationContext SynchronizationContext { get; set; }
-        /// <summary>The clock of timers (the phone may set its own).</summary>
-        public static TimeProvider TimeProvider { get; set; } = TimeProvider.System;
         /// <summary>The folder that is the phone's storage.</summary>
         public static string StorageRoot { get; set; } = Path.Combine(Path.GetTempPath(), "android-storage");
         public static Android.Content.Context Context { get; } = new Application();
@@ -52,7 +50,7 @@ namespace Android.App
         }
 
         internal static void PostDelayed(TimeSpan delay, Action action) =>
-            Task.Delay(delay, TimeProvider).ContinueWith(_ => Post(action));
+            Task.Delay(delay).ContinueWith(_ => Post(action));
 
         internal static string Folder(params string[] parts)
         {

@@ -22,12 +22,8 @@ namespace Plugin.Geolocator.Abstractions
         public Position Position { get; }
     }
 
-    public enum GeolocationError { PositionUnavailable, Unauthorized }
-
     public class PositionErrorEventArgs : EventArgs
     {
-        public PositionErrorEventArgs(GeolocationError error) { Error = error; }
-        public GeolocationError Error { get; }
     }
 
     public interface IGeolocator
@@ -65,7 +61,8 @@ namespace Plugin.Geolocator
         public bool IsGeolocationAvailable => true;
         public bool IsGeolocationEnabled => true;
         public event EventHandler<PositionEventArgs> PositionChanged;
-        public event EventHandler<PositionErrorEventArgs> PositionError;
+        // No phone command reports a GPS error.
+        public event EventHandler<PositionErrorEventArgs> PositionError { add { } remove { } }
 
         /// <summary>The last fix if there is one, else the next SetPosition; TimeoutException past the timeout.</summary>
         public async Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false)
@@ -114,13 +111,6 @@ namespace Plugin.Geolocator
                 t.TrySetResult(p);
             if (listening)
                 PositionChanged?.Invoke(this, new PositionEventArgs(p));
-        }
-
-        /// <summary>Raises PositionError while listening.</summary>
-        public void SetError(GeolocationError error)
-        {
-            if (listening)
-                PositionError?.Invoke(this, new PositionErrorEventArgs(error));
         }
     }
 }

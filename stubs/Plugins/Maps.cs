@@ -20,8 +20,6 @@ namespace Xamarin.Forms.Maps
         public double Kilometers => Meters / 1000;
         public double Miles => Meters / 1609.344;
         public static Distance FromMiles(double miles) => new Distance(miles * 1609.344);
-        public static Distance FromKilometers(double km) => new Distance(km * 1000);
-        public static Distance FromMeters(double meters) => new Distance(meters);
     }
 
     public class MapSpan

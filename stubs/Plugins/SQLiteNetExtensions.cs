@@ -113,13 +113,5 @@ namespace SQLiteNetExtensions.Extensions
                 Relations.Fill(conn, row, recursive);
             return rows;
         }
-
-        public static T GetWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false)
-            where T : new()
-        {
-            var row = conn.Get<T>(pk);
-            Relations.Fill(conn, row, recursive);
-            return row;
-        }
     }
 }
