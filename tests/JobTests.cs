@@ -1,8 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cydanor.Data;
 using Cydanor.Droid.Services;
+using Cydanor.Helpers;
+using Cydanor.Model;
 using Cydanor.Pages;
+using Cydanor.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -213,6 +217,24 @@ namespace Cydanor.Tests
                 Assert.Contains("page: RidePage", s.Run("tap RIBEIRA"));
             }
         }
+
+        [Fact]
+        public void TrackRowsShowEachLevelInItsColour()
+        {
+            using (new PhoneSession())
+            {
+                foreach (var (nivel, colour) in new[] { ("Fácil", ColorFactory.Nivel_Facil), ("Intermédio", ColorFactory.Nivel_Intermedio),
+                    ("Difícil", ColorFactory.Nivel_Dificil), ("Muito Difícil", ColorFactory.Nivel_MuitoDificil), ("Outro", ColorFactory.DarkGray) })
+                {
+                    var cell = new TrackCell { BindingContext = new Track { Nome = "Douro", Referencia = "T1", Nivel = nivel } };
+                    Assert.Equal(colour, Labels(cell.View).Single(l => l.Text == nivel).TextColor);
+                }
+            }
+        }
+
+        static IEnumerable<Label> Labels(View view) => view is Layout<View> layout
+            ? layout.Children.SelectMany(Labels)
+            : view is Label label ? new[] { label } : Enumerable.Empty<Label>();
 
         [Fact]
         public void RidePageShowsTheTrackAndOffersMoreInfoOnlyWithDetailsOrInfos()
