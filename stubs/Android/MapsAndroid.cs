@@ -2,7 +2,6 @@
 // on a GoogleMap, and FormsMaps.Init.
 using System;
 using System.Collections.Specialized;
-using System.Linq;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
@@ -12,8 +11,7 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => IsInitialized = true;
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
     }
 }
 
@@ -64,9 +62,6 @@ namespace Xamarin.Forms.Maps.Android
         {
             if (NativeMap == null) return;
             if (e.Action == NotifyCollectionChangedAction.Reset) NativeMap.Markers.Clear();
-            foreach (Pin pin in e.OldItems ?? new Pin[0])
-                NativeMap.Markers.Remove(NativeMap.Markers.FirstOrDefault(m => m.Title == pin.Label
-                    && m.Position.Latitude == pin.Position.Latitude && m.Position.Longitude == pin.Position.Longitude));
             foreach (Pin pin in e.NewItems ?? new Pin[0])
                 NativeMap.AddMarker(CreateMarker(pin));
         }

@@ -181,7 +181,7 @@ public sealed class Phone : IDisposable
             view.DispatchTouchEvent(new Android.Views.MotionEvent(Motion.Down));
             view.DispatchTouchEvent(new Android.Views.MotionEvent(Motion.Up));
         }
-        else if (RowFor(all, text) is (ListView list, int index, Cell cell))
+        else if (RowFor(all, text) is (ListView list, int index, ViewCell cell))
             list.NotifyRowTapped(0, index, cell);
         else if (all.OfType<Button>().FirstOrDefault(b => b.IsEnabled && Has(ButtonText(b), text)) is Button part)
             ((IButtonController)part).SendClicked();
@@ -191,9 +191,9 @@ public sealed class Phone : IDisposable
 
     static List<TapGestureRecognizer> Taps(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
 
-    (ListView, int, Cell)? RowFor(List<Element> all, string text) => all.OfType<ListView>()
+    (ListView, int, ViewCell)? RowFor(List<Element> all, string text) => all.OfType<ListView>()
         .SelectMany(list => Items(list).Select((item, i) => (list, i, MakeCell(list, item))))
-        .Where(row => CellLines(row.Item3).Any(l => Has(l, text))).Cast<(ListView, int, Cell)?>().FirstOrDefault();
+        .Where(row => CellLines(row.Item3).Any(l => Has(l, text))).Cast<(ListView, int, ViewCell)?>().FirstOrDefault();
 
     // FIELD may hold spaces: the longest placeholder that starts the argument wins.
     void TypeInto(string arg)
@@ -396,20 +396,14 @@ public sealed class Phone : IDisposable
     static IEnumerable<object> Items(ListView list) => list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();
 
     // The row's cell, as the ListView's ItemTemplate makes it.
-    static Cell MakeCell(ListView list, object item)
+    static ViewCell MakeCell(ListView list, object item)
     {
-        var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-        var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+        var cell = (ViewCell)list.ItemTemplate.CreateContent();
         cell.BindingContext = item;
         return cell;
     }
 
-    IEnumerable<string> CellLines(Cell cell) => cell switch
-    {
-        ViewCell vc => Visible(vc.View).SelectMany(Lines),
-        TextCell tc => new[] { "label: " + Flat(tc.Text) },
-        _ => new[] { cell.GetType().Name },
-    };
+    IEnumerable<string> CellLines(ViewCell cell) => Visible(cell.View).SelectMany(Lines);
 
     // The element and, depth first, its visible descendants; a grid's children by row and column.
     static IEnumerable<Element> Visible(Element element)

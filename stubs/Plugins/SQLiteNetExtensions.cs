@@ -48,7 +48,7 @@ namespace SQLiteNetExtensions.Extensions
             return value == null || to.IsInstanceOfType(value) ? value : System.Convert.ChangeType(value, to);
         }
 
-        internal static void Fill(SQLiteConnection conn, object parent, bool recursive)
+        internal static void Fill(SQLiteConnection conn, object parent)
         {
             var pk = conn.GetMapping(parent.GetType()).PK.GetValue(parent);
             foreach (var (list, child, fk) in OneToMany(parent.GetType()))
@@ -57,11 +57,7 @@ namespace SQLiteNetExtensions.Extensions
                 var column = map.FindColumnWithPropertyName(fk.Name).Name;
                 var items = (IList)Activator.CreateInstance(list.PropertyType);
                 foreach (var row in conn.Query(map, $"select * from \"{map.TableName}\" where \"{column}\" = ?", pk))
-                {
-                    if (recursive)
-                        Fill(conn, row, true);
                     items.Add(row);
-                }
                 list.SetValue(parent, items);
             }
         }
@@ -70,23 +66,16 @@ namespace SQLiteNetExtensions.Extensions
     public static class WriteOperations
     {
         /// <summary>Saves the element, then its [OneToMany] children pointing at its primary key.</summary>
-        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element, bool recursive = false)
+        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element)
         {
             Save(conn, element);
             var key = conn.GetMapping(element.GetType()).PK.GetValue(element);
-            foreach (var (list, child, fk) in Relations.OneToMany(element.GetType()))
+            foreach (var (list, _, fk) in Relations.OneToMany(element.GetType()))
             {
-                // Children no longer in the list lose their link, as in the real library.
-                var map = conn.GetMapping(child);
-                var column = map.FindColumnWithPropertyName(fk.Name).Name;
-                conn.Execute($"update \"{map.TableName}\" set \"{column}\" = null where \"{column}\" = ?", key);
                 foreach (var item in (IEnumerable)list.GetValue(element) ?? Array.Empty<object>())
                 {
                     fk.SetValue(item, Relations.Convert(key, fk.PropertyType));
-                    if (recursive)
-                        conn.InsertOrReplaceWithChildren(item, true);
-                    else
-                        Save(conn, item);
+                    Save(conn, item);
                 }
             }
         }
@@ -104,13 +93,13 @@ namespace SQLiteNetExtensions.Extensions
 
     public static class ReadOperations
     {
-        public static List<T> GetAllWithChildren<T>(this SQLiteConnection conn, Expression<Func<T, bool>> filter = null, bool recursive = false)
+        public static List<T> GetAllWithChildren<T>(this SQLiteConnection conn, Expression<Func<T, bool>> filter = null)
             where T : new()
         {
             var query = conn.Table<T>();
             var rows = (filter == null ? query : query.Where(filter)).ToList();
             foreach (var row in rows)
-                Relations.Fill(conn, row, recursive);
+                Relations.Fill(conn, row);
             return rows;
         }
     }
