@@ -321,6 +321,11 @@ namespace Cydanor.Tests
                 screen = s.Run("tap Carregue para mais informção.", "tap <<");
                 Assert.Equal(3, Count(screen, "marker:"));
                 Assert.Equal(1, Count(screen, "route:"));
+
+                // This KML is indented with tabs, so its coordinates block ends in tabs.
+                screen = s.Run("tap <", "tap PARQUE", "tap Download", "tap Sim", "tap Ok");
+                Assert.Contains("route: 5 points from 41.166, -8.69 to 41.179, -8.689", screen);
+                Assert.Contains("camera: 41.1725, -8.684 zoom 13.9 bearing 0", screen);
             }
         }
 

@@ -404,10 +404,10 @@ namespace Cydanor.Pages
 					);
 				}
 			}
-			// The coordinates text is split on spaces and newlines, so runs of whitespace yield
-			// empty entries. Those are skipped below. Only the first LineString's coordinates are
+			// The coordinates text is split on spaces, tabs and line breaks, so runs of whitespace
+			// yield empty entries. Those are skipped below. Only the first LineString's coordinates are
 			// drawn.
-			String[] lines = features.Where (d => d.Name.LocalName == "LineString").Descendants ().Where (c => c.Name.LocalName == "coordinates").FirstOrDefault ().Value.Split (new[] { ' ', '\n' });
+			String[] lines = features.Where (d => d.Name.LocalName == "LineString").Descendants ().Where (c => c.Name.LocalName == "coordinates").FirstOrDefault ().Value.Split (new[] { ' ', '\n', '\r', '\t' });
 			bool first = true;
 			double minlat = 0;
 			double maxlat = 0;
