@@ -19,6 +19,10 @@ namespace Cydanor.Tests
     {
         static int Count(string screen, string text) => screen.Split('\n').Count(l => l.Contains(text));
 
+        static int PositionHandlers() => (typeof(Plugin.Geolocator.GeolocatorImplementation)
+            .GetField("PositionChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(Plugin.Geolocator.CrossGeolocator.Current) as System.Delegate)?.GetInvocationList().Length ?? 0;
+
         [Fact]
         public void StartShowsTheMainMenuFromTheLauncherActivity()
         {
@@ -352,6 +356,11 @@ namespace Cydanor.Tests
                 var sent = WebApi.Server.Locations.Count;
                 s.Run("wait 61");
                 Assert.Equal(sent, WebApi.Server.Locations.Count);
+
+                s.Run("tap Iniciar Percurso", "tap Não");
+                Assert.Equal(1, PositionHandlers());
+                s.Run("tap Pausar", "tap <");
+                Assert.Equal(0, PositionHandlers());
             }
         }
     }

@@ -501,17 +501,9 @@ namespace Cydanor.Pages
 				await CrossGeolocator.Current.StartListeningAsync (TimeSpan.FromSeconds (5), 10);
 			});
 
-			CrossGeolocator.Current.PositionChanged += (s, eve) => {
-				Plugin.Geolocator.Abstractions.Position pos = eve.Position;
-				double latit = pos.Latitude;
-				double longit = pos.Longitude;
-				// While riding, the map recentres on each fix with a 0.1 mile radius.
-				mapView.MoveToRegion (MapSpan.FromCenterAndRadius (new Position (latit, longit), Distance.FromMiles (0.1)));
-			};
-
-			CrossGeolocator.Current.PositionError += async (s, eve) => {
-				await this.DisplayAlert (AppResources.Erro, AppResources.OcorreuErro, AppResources.OK);
-			};
+			// pause() removes both handlers, so each start adds them once.
+			CrossGeolocator.Current.PositionChanged += OnPositionChanged;
+			CrossGeolocator.Current.PositionError += OnPositionError;
 			// The info grid is hidden so the map has the screen while riding. pause() shows it
 			// again.
 			info.IsVisible = false;
@@ -519,10 +511,26 @@ namespace Cydanor.Pages
 			btn_Start.Text = AppResources.Pausar;
 		}
 
+		private void OnPositionChanged (object s, Plugin.Geolocator.Abstractions.PositionEventArgs eve)
+		{
+			Plugin.Geolocator.Abstractions.Position pos = eve.Position;
+			double latit = pos.Latitude;
+			double longit = pos.Longitude;
+			// While riding, the map recentres on each fix with a 0.1 mile radius.
+			mapView.MoveToRegion (MapSpan.FromCenterAndRadius (new Position (latit, longit), Distance.FromMiles (0.1)));
+		}
+
+		private async void OnPositionError (object s, Plugin.Geolocator.Abstractions.PositionErrorEventArgs eve)
+		{
+			await this.DisplayAlert (AppResources.Erro, AppResources.OcorreuErro, AppResources.OK);
+		}
+
 		private void pause ()
 		{
 			stopTimer = true;
 			CrossCompass.Current.CompassChanged -= mapView.NotifyCompassChanged;
+			CrossGeolocator.Current.PositionChanged -= OnPositionChanged;
+			CrossGeolocator.Current.PositionError -= OnPositionError;
 			info.IsVisible = true;
 			focus = false;
 			Task.Run (async () => {
