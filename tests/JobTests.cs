@@ -85,7 +85,11 @@ namespace Cydanor.Tests
         {
             using (var s = new PhoneSession())
             {
-                s.Run("gps 41.15 -8.61");
+                var noFix = s.Run("tap Pedir Ajuda", "tap OK", "wait 21");
+                Assert.Contains("alert: Erro / Ocorreu um erro. Tente mais tarde. [Ok]", noFix);
+                Assert.DoesNotContain("sms", noFix);
+
+                s.Run("tap Ok", "gps 41.15 -8.61");
                 Assert.DoesNotContain("sms", s.Run("tap Pedir Ajuda", "tap Cancelar"));
 
                 var screen = s.Run("tap Pedir Ajuda", "tap OK");

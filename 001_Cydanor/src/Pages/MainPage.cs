@@ -114,7 +114,7 @@ namespace Cydanor.Pages
                               ViewModel.IsBusy = true;
 
                               // Waits up to 20 seconds; a timeout or failure throws and is handled
-                              // by the catch, sending no SMS.
+                              // by the catch, which sends no SMS and tells the user.
                               position = await location.GetPositionAsync(TimeSpan.FromSeconds(20), null, true);
 
                               if (position != null)
@@ -134,6 +134,7 @@ namespace Cydanor.Pages
                           catch (Exception)
                           {
                               ViewModel.IsBusy = false;
+                              await this.DisplayAlert(AppResources.Erro, AppResources.OcorreuErro, AppResources.OK);
                           }
                       }
                   }
