@@ -16,6 +16,7 @@ namespace Plugin.Compass.Abstractions
     {
         event EventHandler<CompassChangedEventArgs> CompassChanged;
         void Start(SensorSpeed sensorSpeed = SensorSpeed.Default);
+        void Stop();
     }
 }
 
@@ -35,6 +36,7 @@ namespace Plugin.Compass
         public bool IsStarted { get; private set; }
 
         public void Start(SensorSpeed sensorSpeed = SensorSpeed.Default) => IsStarted = true;
+        public void Stop() => IsStarted = false;
 
         public void SetHeading(double degrees)
         {

@@ -68,10 +68,6 @@ namespace Cydanor.Pages
 		public RidePage (Track track)
 		{
 			this.m_track = track;
-
-			// The compass runs for the page's lifetime. The map receives its readings only between
-			// start() and pause().
-			CrossCompass.Current.Start (SensorSpeed.Default);
 		}
 
 		public override Layout GetLayout ()
@@ -471,6 +467,8 @@ namespace Cydanor.Pages
 
 		private void start ()
 		{
+			// The compass runs only between start() and pause(), and so does the map's use of it.
+			CrossCompass.Current.Start (SensorSpeed.Default);
 			CrossCompass.Current.CompassChanged += mapView.NotifyCompassChanged;
 
 			/// Comunicar a posição ao servidor.
@@ -529,6 +527,7 @@ namespace Cydanor.Pages
 		{
 			stopTimer = true;
 			CrossCompass.Current.CompassChanged -= mapView.NotifyCompassChanged;
+			CrossCompass.Current.Stop ();
 			CrossGeolocator.Current.PositionChanged -= OnPositionChanged;
 			CrossGeolocator.Current.PositionError -= OnPositionError;
 			info.IsVisible = true;
