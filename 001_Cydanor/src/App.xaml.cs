@@ -15,6 +15,7 @@ namespace Cydanor
 	    public static double ScreenHeight;
 	    public static double ScreenWidth;
 	    static TrackDB database;
+	    static Plugin.Connectivity.Abstractions.ConnectivityChangedEventHandler connectivityChanged;
 	    public App()
 		{
 			InitializeComponent();
@@ -25,14 +26,17 @@ namespace Cydanor
             MainPage = new NavigationPage(new MainPage());
 
 		    // Only a lost connection raises an alert; regaining it shows nothing. The alert
-		    // appears on whichever page is MainPage at that moment.
-		    CrossConnectivity.Current.ConnectivityChanged += async (s, e) =>
+		    // appears on whichever page is MainPage at that moment. An App made again in the same
+		    // process replaces the last one's handler.
+		    CrossConnectivity.Current.ConnectivityChanged -= connectivityChanged;
+		    connectivityChanged = async (s, e) =>
 			{
 				if(!e.IsConnected)
 				{
 					await MainPage.DisplayAlert(AppResources.NoInternet, AppResources.CheckInternetConnection, AppResources.OK);
 				}
 			};
+		    CrossConnectivity.Current.ConnectivityChanged += connectivityChanged;
 		}
 
 		public static TrackDB Database
