@@ -36,43 +36,49 @@ namespace Cydanor.Droid.CustomRenderer
         {
             base.OnElementChanged(e);
 
+            // Touch is hooked once, and the handler reads the current element, so a changed element
+            // gets the clicks and a cleared one gets none.
+            this.Touch -= OnTouch;
+            if (e.NewElement != null)
+                this.Touch += OnTouch;
+        }
+
+        void OnTouch(object sender, TouchEventArgs args)
+        {
             ImageIconButton imageIconButton = Element as ImageIconButton;
 
-            this.Touch += delegate (object sender, TouchEventArgs args)
+            // Mask strips the pointer-index bits so multi-touch Down and Up codes still match.
+            switch (args.Event.Action & MotionEventActions.Mask)
             {
-                // Mask strips the pointer-index bits so multi-touch Down and Up codes still match.
-                switch (args.Event.Action & MotionEventActions.Mask)
-                {
-                    case MotionEventActions.Down:
+                case MotionEventActions.Down:
 
-                        clicked = true;
-                        imageIconButton.NotifyTouchDown();
+                    clicked = true;
+                    imageIconButton.NotifyTouchDown();
 
-                        break;
+                    break;
 
-                    case MotionEventActions.Up:
+                case MotionEventActions.Up:
 
-                        imageIconButton.NotifyTouchUp();
+                    imageIconButton.NotifyTouchUp();
 
-                        // A click fires only for an Up that follows a Down seen by this view.
-                        if (clicked)
-                        {
-                            imageIconButton.NotifyClicked();
-                        }
+                    // A click fires only for an Up that follows a Down seen by this view.
+                    if (clicked)
+                    {
+                        imageIconButton.NotifyClicked();
+                    }
 
-                        // Cleared after every Up so the next click needs a new Down.
-                        clicked = false;
+                    // Cleared after every Up so the next click needs a new Down.
+                    clicked = false;
 
-                        break;
+                    break;
 
-                    // Move, cancel and other actions are ignored, so a cancelled gesture leaves
-                    // clicked set until the next Up.
-                    default:
+                // Move, cancel and other actions are ignored, so a cancelled gesture leaves
+                // clicked set until the next Up.
+                default:
 
-                        break;
+                    break;
 
-                }
-            };
+            }
         }
     }
 }
