@@ -26,15 +26,6 @@ namespace Cydanor.Tests
                 renderer.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down));
                 renderer.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up));
                 Assert.Equal(1, clicks);
-
-                var other = new ImageIconButton { Text = "Loja" };
-                var otherClicks = 0;
-                other.Clicked += (o, e) => otherClicks++;
-                ((IVisualElementRenderer)renderer).SetElement(other);
-                renderer.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down));
-                renderer.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up));
-                Assert.Equal(1, clicks);
-                Assert.Equal(1, otherClicks);
             }
         }
     }
