@@ -85,7 +85,7 @@ namespace Cydanor.Tests
         {
             using (var s = new PhoneSession())
             {
-                var noFix = s.Run("tap Pedir Ajuda", "tap OK", "wait 21");
+                var noFix = s.Run("tap Pedir Ajuda", "tap OK");
                 Assert.Contains("alert: Erro / Ocorreu um erro. Tente mais tarde. [Ok]", noFix);
                 Assert.DoesNotContain("sms", noFix);
 
