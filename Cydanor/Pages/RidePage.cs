@@ -219,15 +219,12 @@ namespace Cydanor.Pages
 					Content = total
 				};
 
-			StackLayout
-				sl = GetButtonsLayout ();
-
 			return new StackLayout {
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				Children = {
 					sv,
-					sl
+					GetButtonsLayout ()
 				}
 			};
 		}
@@ -235,14 +232,14 @@ namespace Cydanor.Pages
 		private StackLayout GetButtonsLayout ()
 		{
 			// Back Button
-			var Back = new CustomButton {
+			var btnBack = new CustomButton {
 				HorizontalOptions = LayoutOptions.Start,
 				Text = "<",
 				WidthRequest = 50
 			};
 			// Riding is paused before leaving, so that compass, GPS listening and location sharing
 			// stop.
-			Back.Clicked += async (s, e) => {
+			btnBack.Clicked += async (s, e) => {
 				Device.BeginInvokeOnMainThread (() => {
 					pause ();
 				});
@@ -256,18 +253,16 @@ namespace Cydanor.Pages
 			};
 			btn_Start.Clicked += Btn_Start_Clicked;
 
-			StackLayout buttons = new StackLayout {
+			return new StackLayout {
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.End,
 				Spacing = 4,
 				Children =
-				{ Back,
+				{ btnBack,
 					btn_Start
 				}
 			};
-
-			return buttons;
 		}
 
 		private async void Btn_Start_Clicked (object sender, EventArgs e)
@@ -357,14 +352,12 @@ namespace Cydanor.Pages
 		{
 			XDocument xdoc_kml = XDocument.Load (m_track.KMLPath);
 
-			XElement xelem_root = xdoc_kml.Root;
-
 			// OnAppearing runs this again on every return to the page, so the pins and route of the
 			// last run are cleared first.
 			mapView.Pins.Clear ();
 			mapView.RouteCoordinates.Clear ();
 
-			IEnumerable<XElement> features = xelem_root.Descendants ();
+			IEnumerable<XElement> features = xdoc_kml.Root.Descendants ();
 
 			foreach (var placemark in features.Where (d => d.Name.LocalName == "Placemark")) {
 				var placemarkCoord = placemark.Descendants ();
@@ -509,16 +502,13 @@ namespace Cydanor.Pages
 			btn_Start.Text = AppResources.Pausar;
 		}
 
-		private void OnPositionChanged (object s, Plugin.Geolocator.Abstractions.PositionEventArgs eve)
+		private void OnPositionChanged (object s, Plugin.Geolocator.Abstractions.PositionEventArgs e)
 		{
-			Plugin.Geolocator.Abstractions.Position pos = eve.Position;
-			double latit = pos.Latitude;
-			double longit = pos.Longitude;
 			// While riding, the map recentres on each fix with a 0.1 mile radius.
-			mapView.MoveToRegion (MapSpan.FromCenterAndRadius (new Position (latit, longit), Distance.FromMiles (0.1)));
+			mapView.MoveToRegion (MapSpan.FromCenterAndRadius (new Position (e.Position.Latitude, e.Position.Longitude), Distance.FromMiles (0.1)));
 		}
 
-		private async void OnPositionError (object s, Plugin.Geolocator.Abstractions.PositionErrorEventArgs eve)
+		private async void OnPositionError (object s, Plugin.Geolocator.Abstractions.PositionErrorEventArgs e)
 		{
 			await this.DisplayAlert (AppResources.Erro, AppResources.OcorreuErro, AppResources.OK);
 		}
@@ -586,9 +576,7 @@ namespace Cydanor.Pages
 			}
 
 			// set path for download
-			CrossDownloadManager.Current.PathNameForDownloadedFile = new Func<IDownloadFile, string> ((IDownloadFile f) => {
-				return m_track.KMLPath;
-			});
+			CrossDownloadManager.Current.PathNameForDownloadedFile = f => m_track.KMLPath;
 
 			//create download
 			var file = CrossDownloadManager.Current.CreateDownloadFile (m_track.KMLUrl);
@@ -637,8 +625,7 @@ namespace Cydanor.Pages
 				image_part = image_url;
 			}
 
-			CrossDownloadManager.Current.PathNameForDownloadedFile =
-				new Func<IDownloadFile, string>((IDownloadFile f) => { return App.FileManager.GetPath (image_part); });
+			CrossDownloadManager.Current.PathNameForDownloadedFile = f => App.FileManager.GetPath (image_part);
 
 			// Create a new download file
 			var file = CrossDownloadManager.Current.CreateDownloadFile (image_url);
