@@ -71,8 +71,8 @@ namespace Cydanor.Pages
             };
             btn_ride.Clicked += async (s, e) => await Ride();
 
-            // Spans columns 0 to 2 and row 0, the double-height first row.
-            grid.Children.Add(btn_ride, 0, 2, 0, 1);
+            // Spans every column and row 0, the double-height first row.
+            grid.Children.Add(btn_ride, 0, N_COLUMNS, 0, 1);
 
             // emergencia
             var btnEmergencia = new CustomRenderer.CustomButton
@@ -106,8 +106,6 @@ namespace Cydanor.Pages
                       if (await this.DisplayAlert(AppResources.Aviso, "EXCLUSIVO AO SERVIÇO TOURS & RENTALS. Envio de localização para assistência mecânica / pedido de auxílio.Sujeito a confirmação e aos termos e condições Cydanor.", "OK", AppResources.Cancel))
                       {
                           // Send sms with current location
-                          Plugin.Geolocator.Abstractions.Position position = null;
-
                           try
                           {
 
@@ -115,7 +113,7 @@ namespace Cydanor.Pages
 
                               // Waits up to 20 seconds; a timeout or failure throws and is handled
                               // by the catch, which sends no SMS and tells the user.
-                              position = await location.GetPositionAsync(TimeSpan.FromSeconds(20), null, true);
+                              var position = await location.GetPositionAsync(TimeSpan.FromSeconds(20), null, true);
 
                               if (position != null)
                               {
@@ -139,7 +137,7 @@ namespace Cydanor.Pages
                       }
                   }
               };
-            // sing out
+            // sign out
             btn_SignOut = new CustomRenderer.CustomButton
             {
                 HorizontalOptions = LayoutOptions.End,
@@ -168,7 +166,7 @@ namespace Cydanor.Pages
             };
             // Row 3 is the Auto row, which sits after the 1 star rows only while there are exactly
             // four buttons.
-            grid.Children.Add(emg_container, 0, 2, 3, 4);
+            grid.Children.Add(emg_container, 0, N_COLUMNS, 3, 4);
 
             // others
             int row = 1, col = 0;
