@@ -92,9 +92,9 @@ namespace Cydanor.Pages
 				TextColor = Color.White
 			};
 			// Tapping the label flips the switch too, so the whole row acts as one toggle.
-			var l_tap_d_remember = new TapGestureRecognizer();
-			l_tap_d_remember.Tapped += (s, e) => sw_memorizar.IsToggled = !sw_memorizar.IsToggled; ;
-			l_memorizar.GestureRecognizers.Add(l_tap_d_remember);
+			var tap_memorizar = new TapGestureRecognizer();
+			tap_memorizar.Tapped += (s, e) => sw_memorizar.IsToggled = !sw_memorizar.IsToggled;
+			l_memorizar.GestureRecognizers.Add(tap_memorizar);
 			var l_container = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,
