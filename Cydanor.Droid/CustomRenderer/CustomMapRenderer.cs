@@ -47,9 +47,8 @@ namespace Cydanor.Droid.CustomRenderer
 
             if (e.NewElement != null)
             {
-                (e.NewElement as CustomMap).CompassChanged += OnCompassChanged;
-
                 formsMap = (CustomMap)e.NewElement;
+                formsMap.CompassChanged += OnCompassChanged;
                 routeCoordinates = formsMap.RouteCoordinates;
                 pins = formsMap.Pins;
                 colorMap = formsMap.ColorMap;
